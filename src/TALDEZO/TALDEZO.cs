@@ -18,7 +18,9 @@ namespace SelvoTo
                 IPAddress ip = IPAddress.Parse(IP);
                 IPEndPoint localIP = new IPEndPoint(IPAddress.Parse(LocalIP), LocalPort);
                 IPEndPoint PointIP = new IPEndPoint(ip, Port);
+                ClientSocket.Bind(localIP);
                 ClientSocket.Connect(PointIP);
+                if (OnConnect != null) OnConnect(this, new SocketAsyncEventArgs() { RemoteEndPoint = PointIP });
                 return true;
             }
             catch (Exception)
@@ -41,6 +43,7 @@ namespace SelvoTo
 
             foreach (IPAddress curAdd in ipEntry.AddressList)
             {
+                if (curAdd.AddressFamily != AddressFamily.InterNetwork) continue;
                 HostName = Convert.ToString(curAdd);
                 if (HostName.Substring(0, 5) == "10.10")
                 {//公司的局域网必须是10.10.X.X
@@ -63,6 +66,7 @@ namespace SelvoTo
                 IPEndPoint localIP = new IPEndPoint(IPAddress.Parse(LocalIP), LocalPort);
                 ClientSocket.Bind(localIP);
                 ClientSocket.Connect(ip,Port);
+                if (OnConnect != null) OnConnect(this, new SocketAsyncEventArgs() { RemoteEndPoint = ClientSocket.RemoteEndPoint });
                 return true;
             }
             catch (Exception)
@@ -436,7 +440,7 @@ namespace SelvoTo
                 string szCode = "2115";
                 List<string> szParas = new List<string>();
                 szParas.Add(SN);
-                for (i=0;i<Data.GetLength(0)-1;i++)
+                for (i=0;i<Data.GetLength(0);i++)
                 {
                     szParas.Add(Data[i,0]);
                     szParas.Add(Data[i,1]);
@@ -484,6 +488,8 @@ namespace SelvoTo
             {
                 string szCode = "1030";
                 List<string> szParas = new List<string>();
+                szParas.Add(SN);
+                szParas.Add(MaterialSN);
                 string szCmd = Commond.BuildCmd(szCode, szParas);
                 string szRecMsg = SendSocketMessage(szCmd);
                 string[] szRet = szRecMsg.Split(';');

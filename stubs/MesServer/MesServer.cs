@@ -28,7 +28,6 @@ namespace SelvoTo.Stubs
         public readonly Dictionary<string, double> DownTimes = new Dictionary<string, double>();
         private readonly Dictionary<string, string[]> Lines;
         private int iCounter = 0;
-        private TcpListener Listener;
 
         public int Port { get; private set; }
 
@@ -39,7 +38,7 @@ namespace SelvoTo.Stubs
 
         public void Start(int Port)
         {
-            Listener = new TcpListener(IPAddress.Any, Port);
+            TcpListener Listener = new TcpListener(IPAddress.Any, Port);
             Listener.Start();
             this.Port = ((IPEndPoint)Listener.LocalEndpoint).Port;
             new Thread(() =>

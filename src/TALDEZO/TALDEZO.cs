@@ -118,7 +118,7 @@ namespace SelvoTo
                 int iTime = 0;
                 while (iTime <= 30)
                 {
-                    int iCnt = ClientSocket.Receive(bArray);
+                    int iCnt = ClientSocket.Poll(100000, SelectMode.SelectRead) ? ClientSocket.Receive(bArray) : 0;
                     Result += Encoding.UTF8.GetString(bArray, 0, iCnt);
                     if (Result.Contains("\r\n")) break;
                     Thread.Sleep(100);

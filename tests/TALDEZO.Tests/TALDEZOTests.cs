@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading.Tasks;
 using SelvoTo.Stubs;
 using Xunit;
 
@@ -44,6 +45,24 @@ namespace SelvoTo.Tests
             int iPort = ((IPEndPoint)free.LocalEndpoint).Port;
             free.Stop();
             Assert.False(new TALDEZO().Connect("127.0.0.1", iPort, "127.0.0.1", 0));
+
+            // 服务器不应答时, 试满 30 次后返回 false, 不会一直阻塞
+            TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            TALDEZO client = new TALDEZO();
+            Assert.True(client.Connect("127.0.0.1", ((IPEndPoint)silent.LocalEndpoint).Port, "127.0.0.1", 0));
+            Socket accepted = silent.AcceptSocket();
+            try
+            {
+                Task<bool> call = Task.Run(() => client.IsConnected());
+                Assert.True(call.Wait(TimeSpan.FromSeconds(20)));
+                Assert.False(call.Result);
+            }
+            finally
+            {
+                accepted.Close();
+                silent.Stop();
+            }
         }
 
         [Fact]

@@ -34,7 +34,6 @@ namespace SelvoTo
         public String getLocalIP()
         {
             string ipStr = null;
-            string HostName = null;
 
             //获取本机名称
             String Name = Dns.GetHostName();
@@ -44,14 +43,13 @@ namespace SelvoTo
             foreach (IPAddress curAdd in ipEntry.AddressList)
             {
                 if (curAdd.AddressFamily != AddressFamily.InterNetwork) continue;
-                HostName = Convert.ToString(curAdd);
-                if (HostName.Substring(0, 5) == "10.10")
+                ipStr = Convert.ToString(curAdd);
+                if (ipStr.Substring(0, 5) == "10.10")
                 {//公司的局域网必须是10.10.X.X
 
                     break;
                 }
             }
-            ipStr = HostName;
             return ipStr;
         }
 
